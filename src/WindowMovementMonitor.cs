@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Sums the screen distance the game window moves, in pixels.
+/// </summary>
+public class WindowMovementMonitor : MonoBehaviour
+{
+    private Vector2Int lastPos;
+    public Vector2Int delta;
+    public float movementAccumulator;
+    public float ignoreTimer = 1.0f;
+    // Start is called before the first frame update
+    void Start()
+    {
+        lastPos = WinUtils.GameViewPosition();
+        delta = Vector2Int.zero;
+    }
+
+    public float FetchAccumulator()
+    {
+        return movementAccumulator;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        Vector2Int wPos = WinUtils.GameViewPosition();
+        delta = wPos - lastPos;
+
+        movementAccumulator += delta.magnitude;
+        lastPos = wPos;
+
+        // During the first ignoreTimer seconds delta reads zero, but the accumulator still grows.
+        if (ignoreTimer > 0.0f)
+        {
+            ignoreTimer -= Time.deltaTime;
+            delta = Vector2Int.zero;
+        }
+    }
+}
