@@ -40,7 +40,8 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool activeSelf = true, inScene;
+        internal bool inScene;
+        public bool activeSelf { get; private set; } = true;
         public string tag = "Untagged";
         public int layer;
         public Transform transform { get; internal set; }
