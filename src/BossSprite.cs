@@ -82,7 +82,8 @@ public class BossSprite : MonoBehaviour
         // Reaching zero starts the death stage; further hits only lower health more.
         if(health <= 0)
         {
-            Die();
+            if(health == 0)
+                Die();
             
         } else {
             spriteTintCounter = redTintDuration;

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Logs dropped files; OnFiles has no caller or subscription in this class.
+/// Logs dropped files while enabled: OnFiles is subscribed to the hook in OnEnable.
 /// </summary>
 public class FileDrop : MonoBehaviour
 {
@@ -11,6 +11,7 @@ public class FileDrop : MonoBehaviour
     {
         Debug.Log("Installing d&d hook");
         UnityDragAndDropHook.InstallHook();
+        UnityDragAndDropHook.OnDroppedFiles += OnFiles;
     }
 
     /// <summary>

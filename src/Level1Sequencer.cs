@@ -112,7 +112,7 @@ public class Level1Sequencer : MonoBehaviour
 
         // Cached time zone data is cleared first so that a clock or zone change made while the
         // game runs shows up in the next check.
-        Debug.Log("It is currently " + System.DateTime.Now.ToLocalTime().ToString("HH:mm:ss") + " / Waking up at " + (System.DateTime.Now.ToLocalTime() + nap_time).ToString("HH:mm:ss"));
+        Debug.Log("It is currently " + System.DateTime.Now.ToLocalTime().ToString("HH:mm:ss") + " / Waking up at " + (nap_start + nap_time).ToString("HH:mm:ss"));
         var deltaTime = System.DateTime.Now.ToLocalTime() - nap_start;
         Debug.Log("Delta : " + deltaTime.ToString());
         // The nap can end early if the system clock is moved forward by the remaining time.

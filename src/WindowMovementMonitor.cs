@@ -27,14 +27,14 @@ public class WindowMovementMonitor : MonoBehaviour
         Vector2Int wPos = WinUtils.GameViewPosition();
         delta = wPos - lastPos;
 
-        movementAccumulator += delta.magnitude;
         lastPos = wPos;
 
-        // During the first ignoreTimer seconds delta reads zero, but the accumulator still grows.
+        // During the first ignoreTimer seconds delta reads zero, and so nothing is added.
         if (ignoreTimer > 0.0f)
         {
             ignoreTimer -= Time.deltaTime;
             delta = Vector2Int.zero;
         }
+        movementAccumulator += delta.magnitude;
     }
 }
