@@ -28,12 +28,7 @@ namespace UnityEngine
             pixels = (IntPtr)NativeMemory.AllocZeroed((nuint)(width * height * 4));
         }
 
-        internal unsafe void Fill(Color32 c)
-        {
-            var p = (Color32*)pixels;
-            for (int i = 0; i < width * height; i++)
-                p[i] = c;
-        }
+        internal unsafe void Fill(Color32 c) => new Span<Color32>((void*)pixels, width * height).Fill(c);
 
         internal unsafe void CopyTo(IntPtr target, int targetBytes, bool swapRedBlue = false)
         {
