@@ -66,7 +66,7 @@ namespace UnityEngine
             foreach (var own in GetComponents<Collider2D>().Where(c => c.enabled && !c.isTrigger))
             {
                 Rect box = own.WorldBox;
-                foreach (var other in Physics2D.Colliders().Where(c => !c.isTrigger && c.gameObject != gameObject))
+                foreach (var other in Physics2D.Colliders().Where(c => !c.isTrigger && c.gameObject != gameObject && !Physics2D.Ignored(gameObject.layer, c.gameObject.layer)))
                 {
                     Rect o = other.WorldBox;
                     if (box.Overlaps(o))
@@ -122,6 +122,12 @@ namespace UnityEngine
     {
         public static Vector2 gravity = new Vector2(0, -9.81f);
         static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        internal static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+
+        /// <summary>The project's layer collision matrix: bodies on these layers pass through each other.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2) => ignoredLayers.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+
+        internal static bool Ignored(int a, int b) => ignoredLayers.Contains((Math.Min(a, b), Math.Max(a, b)));
 
         internal static List<Collider2D> Colliders() =>
             Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList();
