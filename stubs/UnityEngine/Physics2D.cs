@@ -145,7 +145,7 @@ namespace UnityEngine
             return best;
         }
 
-        /// <summary>Slab test of a ray against a box; a ray starting inside hits at distance 0.</summary>
+        /// <summary>Slab test of a ray against a box; a ray starting inside hits at distance 0, one along an edge misses.</summary>
         internal static (float distance, Vector2 normal)? Ray(Rect box, Vector2 origin, Vector2 dir, float maxDistance)
         {
             float near = 0, far = maxDistance;
@@ -156,7 +156,7 @@ namespace UnityEngine
                 float min = axis == 0 ? box.x : box.y, max = min + (axis == 0 ? box.width : box.height);
                 if (Math.Abs(d) < 1e-7f)
                 {
-                    if (o < min || o > max)
+                    if (o <= min || o >= max)
                         return null;
                     continue;
                 }
@@ -169,7 +169,7 @@ namespace UnityEngine
                     normal = axis == 0 ? new Vector2(-Math.Sign(d), 0) : new Vector2(0, -Math.Sign(d));
                 }
                 far = Math.Min(far, t2);
-                if (near > far)
+                if (near > far || far <= 0)
                     return null;
             }
             return (near, normal);
