@@ -52,9 +52,9 @@ public class Level1Tests : Scene
         Assert.True(Talk(() => arrival.Finished(), 30));
         Assert.False(Shown(0) || Shown(2));
         Assert.True(Talk(() => princess.transform.parent == arrival.sprites[2].instance.transform, 20));
-        Assert.True(level.crown.activeSelf && level.crown.GetComponent<Rigidbody2D>().velocity.y != 0);
+        Assert.True(level.crown.activeSelf);
         Assert.True(Talk(() => !arrival.sprites[2].instance, 30));
-        Assert.True(princess.transform.parent == null && princess.GetComponent<SpriteRenderer>().flipX);
+        Assert.True(princess.transform.parent == null && princess.GetComponent<SpriteRenderer>().flipX && level.crown.transform.position.x < -5);
         Assert.True(Talk(() => serge.controlEnabled, 30));
         Host.SetAxis("Horizontal", -1);
         Assert.True(Talk(() => level.leftControlTrigger.triggered, 40));
