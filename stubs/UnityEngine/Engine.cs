@@ -116,7 +116,6 @@ namespace UnityEngine
     {
         public static int width { get; internal set; }
         public static int height { get; internal set; }
-        public static bool fullScreen { get; private set; }
 
         [DllImport("user32.dll")] static extern int GetSystemMetrics(int index);
         [DllImport("user32.dll")] static extern bool GetWindowRect(IntPtr hwnd, int[] rect);
@@ -129,7 +128,6 @@ namespace UnityEngine
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
             Host.screen = new RenderTexture(width, height, 0, RenderTextureFormat.ARGB32);
             var rect = new int[4];
             GetWindowRect(Host.gameWindow, rect);
