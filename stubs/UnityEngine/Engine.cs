@@ -138,11 +138,14 @@ namespace UnityEngine
     public static class Application
     {
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string productName => File.ReadLines(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "ProjectSettings.asset"))
-            .Select(l => l.Trim()).First(l => l.StartsWith("productName:")).Substring("productName:".Length).Trim();
+        static Dictionary<string, string> settings;
 
-        internal static int Setting(string key, int fallback) => File.ReadLines(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "ProjectSettings.asset"))
-            .Select(l => l.Trim().Split(':')).Where(p => p[0] == key).Select(p => int.Parse(p[1])).DefaultIfEmpty(fallback).First();
+        /// <summary>A value of ProjectSettings/ProjectSettings.asset beside the build, read once.</summary>
+        internal static string Setting(string key) =>
+            (settings ??= File.ReadLines(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "ProjectSettings.asset"))
+                .Select(l => l.Trim().Split(':', 2)).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1].Trim()))[key];
+
+        public static string productName => Setting("productName");
 
         public static void Quit() => Host.quitRequested = true;
     }
