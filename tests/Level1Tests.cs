@@ -66,7 +66,7 @@ public class Level1Tests : Scene
         napStart.SetValue(level, start);
         Assert.Contains("Waking up at " + (start + TimeSpan.FromHours(8)).ToString("HH:mm:ss"), Log(() => Host.Run(1.1f)));
         Assert.True(part2.leftWalls.activeSelf);
-        // The player moves the clock eight hours on.
+        // The clock moved eight hours on: nap_start is set 8 h back (no faketime).
         napStart.SetValue(level, DateTime.Now.ToLocalTime() - TimeSpan.FromHours(8));
         Assert.True(Talk(() => !part2.leftWalls.activeSelf, 20));
         Assert.True(serge.controlEnabled);
