@@ -84,18 +84,15 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
-            if (bodyType != RigidbodyType2D.Dynamic || !simulated)
+            if (bodyType == RigidbodyType2D.Dynamic && simulated)
             {
-                force = Vector2.zero;
-                torque = 0;
-                return;
+                velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;
+                angularVelocity += torque / mass * dt;
+                transform.position += (Vector3)(velocity * dt);
+                transform.Rotate(0, 0, angularVelocity * dt);
             }
-            velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;
-            angularVelocity += torque / mass * dt;
             force = Vector2.zero;
             torque = 0;
-            transform.position += (Vector3)(velocity * dt);
-            transform.Rotate(0, 0, angularVelocity * dt);
         }
     }
 
