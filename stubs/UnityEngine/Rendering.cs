@@ -55,8 +55,17 @@ namespace UnityEngine
         public GraphicsFormat graphicsFormat => GraphicsFormat.R8G8B8A8_UNorm;
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : base(width, height) { }
         public bool Create() => true;
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer, RenderTextureFormat.ARGB32);
-        public static void ReleaseTemporary(RenderTexture temp) { }
+        static readonly List<RenderTexture> released = new List<RenderTexture>();
+
+        /// <summary>Hands back a released temporary of the same size where there is one, as the engine does.</summary>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            var temp = released.Find(t => t.width == width && t.height == height);
+            released.Remove(temp);
+            return temp ?? new RenderTexture(width, height, depthBuffer, RenderTextureFormat.ARGB32);
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp) => released.Add(temp);
     }
 
     public class Sprite : Object
