@@ -199,8 +199,9 @@ public class Cuve : MonoBehaviour
             Vector3 worldDownRight = Camera.main.ScreenToWorldPoint(new Vector3(screenDownRight.x, screenDownRight.y, 0));
             worldDownRight.z = 0;
             // Desktop y grows downward while world y grows upward, so the height comes out
-            // negative and is flipped to build a valid Rect.
+            // negative and is flipped, from the bottom edge, to build a valid Rect.
             Rect vialRect = new Rect(worldUpLeft, worldDownRight - worldUpLeft);
+            vialRect.y = worldDownRight.y;
             vialRect.height = -(vialRect.height);
 
             // While generating, drops are ignored, so a third vial cannot register while a spawn

@@ -120,6 +120,11 @@ public class PuzzleTests : Scene
         int x = 0, y = 0, w = 0, h = 0;
         sprite_rect(0, ref x, ref y, ref w, ref h);
         Assert.True(x < 200 && y < 220 && w == 32);
+        // A vial whose lower edge just covers the vat's top edge counts as dropped in.
+        Vector2Int top = WinUtils.ScreenToDesktop(cam.WorldToScreenPoint(new Vector3(0, 2)));
+        move_sprite(0, top.x - 16, top.y - h + 8);
+        Host.Step();
+        Assert.False(Shown(0));
         Fill(0, 1);
         Fill(1, 2);
         Fill(0, 1);
