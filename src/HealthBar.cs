@@ -19,6 +19,7 @@ public class HealthBar : MonoBehaviour
 
     public void SetMaxHealth()
     {
+        slider.maxValue = player.maxHealth;
         slider.value = player.maxHealth;
     }
 

@@ -75,7 +75,6 @@ public class PlayerTests : Scene
         Spells(p);
         var enemy = Enemy(4);
         var bar = Add<Slider>("Health Bar");
-        bar.maxValue = 3;
         var hb = bar.gameObject.AddComponent<HealthBar>();
         hb.player = p;
         hb.slider = bar;
@@ -95,7 +94,7 @@ public class PlayerTests : Scene
         Assert.True(Host.RunUntil(() => enemy.dead, 2));
         p.ApplyDamage(2);
         Host.Step();
-        Assert.Equal(1, bar.value);
+        Assert.Equal((1f, 3f), (bar.value, bar.maxValue));
         p.ApplyDamage(5);
         Assert.Equal(0, p.health);
         Assert.False(p.controlEnabled);
