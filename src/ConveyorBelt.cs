@@ -21,8 +21,13 @@ public class ConveyorBelt : MonoBehaviour
 
     void OnTriggerEnter2D(Collider2D other)
     {
-        // Objects are never removed; a duplicate entry moves twice as fast.
         objectsOnBelt.Add(other.gameObject);
+    }
+
+    // Also sent when the object is disabled or destroyed.
+    void OnTriggerExit2D(Collider2D other)
+    {
+        objectsOnBelt.Remove(other.gameObject);
     }
 
     public float speed = 1.0f;

@@ -32,6 +32,13 @@ public class DeviceTests : Scene
         Host.Run(1);
         Assert.InRange(crate.transform.position.x, 1.8f, 2.2f);
         Assert.Equal(0, far.transform.position.x);
+        // Lifted off, it stays put; put back, it moves at the belt's speed again, not twice it.
+        crate.transform.position = new Vector3(2, 5);
+        Host.Run(1);
+        Assert.Equal(2, crate.transform.position.x, 3);
+        crate.transform.position = new Vector3(2, 0.5f);
+        Host.Run(1);
+        Assert.InRange(crate.transform.position.x, 3.8f, 4.2f);
     }
 
     [Fact]
@@ -90,10 +97,14 @@ public class DeviceTests : Scene
         var laser = Obj("Laser", Vector3.zero, emitter);
         emitter.AddComponent<LaserEmitter>();
         Box("Wall", new Vector3(0.3f, 6.5f), 0.2f, 1);
-        Box("Far wall", new Vector3(0, 10.5f), 4, 1);
+        var farWall = Box("Far wall", new Vector3(0, 10.5f), 4, 1);
         Box("Ally", new Vector3(0, 3), 4, 1).layer = LayerMask.NameToLayer("Friendly");
         Box("Foe", new Vector3(0, 2), 4, 1).layer = LayerMask.NameToLayer("Enemy");
         Host.Step();
+        Assert.Equal(3f, laser.transform.localScale.y, 3);
+        // The other ray now hits nothing: the beam still stops at the wall.
+        Object.Destroy(farWall);
+        Host.Run(0.1f);
         Assert.Equal(3f, laser.transform.localScale.y, 3);
     }
 

@@ -118,7 +118,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         public static Vector2 gravity = new Vector2(0, -9.81f);
-        static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        internal static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
         internal static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
         /// <summary>The project's layer collision matrix: bodies on these layers pass through each other.</summary>
@@ -172,7 +172,8 @@ namespace UnityEngine
             return (near, normal);
         }
 
-        /// <summary>One physics step: dynamic bodies move, then OnTriggerEnter2D goes to both objects of each new overlap.</summary>
+        /// <summary>One physics step: dynamic bodies move, then OnTriggerEnter2D goes to both objects of each new overlap,
+        /// OnTriggerExit2D to what is left of each overlap that ended (also by a collider disabled or destroyed).</summary>
         internal static void Simulate()
         {
             foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
@@ -187,7 +188,15 @@ namespace UnityEngine
                         now.Add((a, b));
                 }
             var entered = now.Where(p => !touching.Contains(p)).ToList();
+            var left = touching.Where(p => !now.Contains(p)).ToList();
             touching = now;
+            foreach (var (a, b) in left)
+            {
+                if (a)
+                    a.gameObject.SendMessage("OnTriggerExit2D", b);
+                if (b)
+                    b.gameObject.SendMessage("OnTriggerExit2D", a);
+            }
             foreach (var (a, b) in entered)
             {
                 if (a && b)
