@@ -108,7 +108,7 @@ public class DemonBoss : MonoBehaviour
         {
             // Hearts sit side by side: with a 64-pixel texture, heart 3 is 3·8 + 10 = 34 px right
             // of the offset.
-            Vector2Int pos = win_pos + heartsOffset + new Vector2Int(i * heartTex.width / 8 + 10, 0);
+            Vector2Int pos = win_pos + heartsOffset + new Vector2Int(i * (heartTex ? heartTex.width : 0) / 8 + 10, 0);
 
             int h = ShowSingleHeart(pos);
 

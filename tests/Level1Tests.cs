@@ -73,6 +73,33 @@ public class Level1Tests : Scene
         Assert.True(fx.material.GetFloat("_Intensity") < 0.9f);
     }
 
+    static DemonBoss Demon(Texture2D heartTex)
+    {
+        var boss = Box("Boss", new Vector3(20, 1), 2, 3, false, "Enemy");
+        boss.AddComponent<AudioSource>();
+        boss.AddComponent<SpriteRenderer>();
+        boss.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+        boss.GetComponent<Animator>().runtimeAnimatorController.AddEvent("Slam", 0.3f, "SlamShake");
+        boss.AddComponent<ScreenShake>();
+        boss.AddComponent<ScreenShake>();
+        var demon = boss.AddComponent<DemonBoss>();
+        (demon.bossName, demon.heartCount, demon.heartTex) = (Add<TMP_Text>("Boss Name"), 5, heartTex);
+        demon.explosion = Add<Animator>("Explosion").gameObject;
+        demon.explosion.SetActive(false);
+        (demon.thunder, demon.thunderSpot) = (Host.Prefab(Add<AudioSource>("Thunder").gameObject), Obj("Thunder Spot").transform);
+        return demon;
+    }
+
+    [Fact]
+    public void BossIntroWithoutAHeartTextureShowsNoHeartsAndEnds()
+    {
+        var demon = Demon(null);
+        Host.Step();
+        demon.StartIntro();
+        Assert.True(Host.RunUntil(() => demon.introOver, 10));
+        Assert.False(Shown(0));
+    }
+
     [Fact]
     public void FightsEndWithTheBossDestroyedTheEnemiesFleeingAndTheCredits()
     {
@@ -83,18 +110,8 @@ public class Level1Tests : Scene
         var princess = Character<PlayerController>("Princess", new Vector3(-3, 0), "Untagged");
         var d = Dialogues();
         Music();
-        var boss = Box("Boss", new Vector3(20, 1), 2, 3, false, "Enemy");
-        boss.AddComponent<AudioSource>();
-        boss.AddComponent<SpriteRenderer>();
-        boss.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
-        boss.GetComponent<Animator>().runtimeAnimatorController.AddEvent("Slam", 0.3f, "SlamShake");
-        boss.AddComponent<ScreenShake>();
-        boss.AddComponent<ScreenShake>();
-        var demon = boss.AddComponent<DemonBoss>();
-        (demon.bossName, demon.heartCount, demon.heartTex) = (Add<TMP_Text>("Boss Name"), 5, Tex());
-        demon.explosion = Add<Animator>("Explosion").gameObject;
-        demon.explosion.SetActive(false);
-        (demon.thunder, demon.thunderSpot) = (Host.Prefab(Add<AudioSource>("Thunder").gameObject), Obj("Thunder Spot").transform);
+        var demon = Demon(Tex());
+        var boss = demon.gameObject;
         var g = Add<AudioSource>("Level 1");
         var part2 = g.gameObject.AddComponent<Level1SequencerPart2>();
         var credits = g.gameObject.AddComponent<Level1SequencerCredits>();
