@@ -34,16 +34,15 @@ public class WindowGlassBreak : MonoBehaviour
         Vector2 basePos = painting.transform.position;
         Vector2 targetPos = worldScreenCenter;
         float basescale = painting.transform.localScale.x;
-        int iters = 200;
-        for(int i = 0; i <iters; i++)
+        for(float elapsed = 0; elapsed < zoomDuration; elapsed += Time.deltaTime)
         {
-            float t = (float)i/(float)iters;
+            float t = elapsed/zoomDuration;
             // Sine ease-in-out from 0 to 1 used for both position and scale.
             t = -(Mathf.Cos(Mathf.PI * t) - 1) / 2;
             painting.transform.position = Vector2.Lerp(basePos, targetPos, t);
             float scale = Mathf.Lerp(basescale, targetScale, t);
             painting.transform.localScale = new Vector3(scale,scale,scale);
-            yield return new WaitForSeconds(zoomDuration/iters);
+            yield return null;
         }
         yield return GlassBreakAnim();
         

@@ -56,6 +56,10 @@ public class LevelTests : Scene
         Host.SetAxis("Horizontal", 1);
         Assert.True(Talk(() => level.glassBreakTrigger.triggered, 5));
         Host.SetAxis("Horizontal", 0);
+        // The zoom takes its duration, one second.
+        Assert.True(Talk(() => glass.painting.transform.position.x < 5, 10));
+        Host.Run(1);
+        Assert.True(glass.painting.transform.localScale.x > 1.9f);
         Assert.True(Talk(() => splitter.inPosition, 15));
         Assert.True(serge.noMovementInput && serge.move.x == 0 && glass.over);
         Assert.True(glass.painting.transform.localScale.x > 1.9f && glass.painting.transform.position.x < 0.1f);
