@@ -36,6 +36,12 @@ public class CannonMonitor : MonoBehaviour
         UnityDragAndDropHook.OnDroppedFiles += OnDrop;
     }
 
+    void OnDestroy()
+    {
+        UnityDragAndDropHook.OnDroppedFiles -= OnDrop;
+        watcher.Dispose();
+    }
+
     /// <summary>
     /// Watcher events come on a worker thread, so they only set a flag.
     /// </summary>

@@ -196,8 +196,8 @@ public class DemonBoss : MonoBehaviour
     IEnumerator StartThunder()
     {
         yield return new WaitForSeconds(3);
-        Instantiate(thunder, new Vector3(thunderSpot.position.x, thunderSpot.position.y, 0), Quaternion.identity);
-        thunder.GetComponent<AudioSource>().Play();
+        GameObject spawned = Instantiate(thunder, new Vector3(thunderSpot.position.x, thunderSpot.position.y, 0), Quaternion.identity);
+        spawned.GetComponent<AudioSource>().Play();
     }
 
     public void StartIntro()

@@ -117,6 +117,11 @@ public class DesktopRenderer : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Destroy(rendertexture);
+    }
+
     public void SpawnWindows()
     {
         // Unlike the puzzle pieces, this one is created with windowed set to false and covers the

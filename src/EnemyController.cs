@@ -258,6 +258,9 @@ void MeleeHit()
         }
 		
 		health -= hp;
+        // A dead enemy dies only once.
+        if (dead)
+            return;
         if (health <= 0)
             Die();
         else

@@ -21,8 +21,7 @@ public class ImageFadeIn : MonoBehaviour
     IEnumerator FadeIn()
     {
         yield return new WaitForSeconds(secondsToWait);
-        // Alpha rises linearly, e.g. 0.5 one second into a 2-second fade; the last frame can stop
-        // just short of 1.
+        // Alpha rises linearly, e.g. 0.5 one second into a 2-second fade, and ends at 1.
         for (float i = 0; i <= animationLength; i += Time.deltaTime)
         {
             Color color = image.color;
@@ -30,5 +29,8 @@ public class ImageFadeIn : MonoBehaviour
             image.color = color;
             yield return null;
         }
+        Color final = image.color;
+        final.a = 1;
+        image.color = final;
     }
 }

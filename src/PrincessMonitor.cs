@@ -44,6 +44,12 @@ public class PrincessMonitor : MonoBehaviour
         UnityDragAndDropHook.OnDroppedFiles += OnDrop;
     }
 
+    void OnDestroy()
+    {
+        UnityDragAndDropHook.OnDroppedFiles -= OnDrop;
+        watcher.Dispose();
+    }
+
     void OnDeleted(object sender, FileSystemEventArgs e)
     {
         Debug.Log("Grosse buse!!! Tu as supprimé la princesse! on est fichus maintenant!!!!");
@@ -58,8 +64,8 @@ public class PrincessMonitor : MonoBehaviour
 
     void OnDrop(List<string> aFiles, POINT aPos, Vector3 worldPos)
     {
-        // Ignores drops while the dropped princess is active.
-        if (princess.activeInHierarchy) // if princess is already there something is off
+        // Ignores drops while the dropped princess is active, and once she has been destroyed.
+        if (!princess || princess.activeInHierarchy) // if princess is already there something is off
         {
             return;
         }

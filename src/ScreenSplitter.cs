@@ -113,7 +113,7 @@ public class ScreenSplitter : MonoBehaviour
             // frees it.
             slice = NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<Color32>(
                 rawTexturePointer,
-                width * height * UnsafeUtility.SizeOf<Color32>(),
+                width * height,
                 Allocator.None
             );
         }
@@ -287,7 +287,7 @@ public class ScreenSplitter : MonoBehaviour
             // Offset from the centre cell; pieces are pushed 5.5% of that outward so the grid
             // spreads apart.
             Vector2 p = idPos[i] - new Vector2(1,1);
-            StartCoroutine(MovePiece(i, idPos[i] - (p*0.055f)));
+            StartCoroutine(MovePiece(i, idPos[i] + (p*0.055f)));
         }
 
         yield return new WaitForSeconds(moveDuration);

@@ -208,9 +208,4 @@ namespace Unity.Collections.LowLevel.Unsafe
         public static NativeArray<T> ConvertExistingDataToNativeArray<T>(void* dataPointer, int length, Allocator allocator) where T : unmanaged =>
             new NativeArray<T>(dataPointer, length);
     }
-
-    public static unsafe class UnsafeUtility
-    {
-        public static int SizeOf<T>() where T : unmanaged => sizeof(T);
-    }
 }
