@@ -65,7 +65,7 @@ public class BossSprite : MonoBehaviour
         int iters = 200;
         for(int i =0; i < iters; i++)
         {
-            Vector2 p = Vector2.Lerp(origin, dest, (float)i/(float)(iters));
+            Vector2 p = Vector2.Lerp(origin, dest, (float)i/iters);
             // Updates basePos rather than the transform; Update applies it with shake and bob
             // added.
             basePos = p;

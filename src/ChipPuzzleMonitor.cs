@@ -38,7 +38,7 @@ public class ChipPuzzleMonitor : MonoBehaviour
 
         triggered = true;
         // The window marks success with the PuzzleSolved property set to 1.
-        if ((IntPtr)WinUtils.GetPropA(hwnd, "PuzzleSolved") == (IntPtr)1 && !solved)
+        if (WinUtils.GetPropA(hwnd, "PuzzleSolved") == (IntPtr)1 && !solved)
         {
             OnSolved();
             // solved is set after OnSolved, and stays true so the devices are powered only once.
@@ -65,7 +65,7 @@ public class ChipPuzzleMonitor : MonoBehaviour
         }
     }
 
-    new void OnTriggerEnter2D(Collider2D other) {
+    void OnTriggerEnter2D(Collider2D other) {
         if (other.gameObject.tag == "Player") {
             if (!triggered) { // trigger once
                 triggered = true;

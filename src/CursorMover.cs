@@ -112,7 +112,7 @@ public class CursorMover : MonoBehaviour
         int iterations = 200;
         for (int i = 0; i < iterations; i++)
         {
-            float fr = (float)i / (float)iterations;
+            float fr = (float)i / iterations;
             // Cosine ease-in-out: fr 0 gives 0, 0.5 gives 0.5 and 0.99 about 0.9998, so the last
             // step lands just short of targetPos.
             fr = -(Mathf.Cos(Mathf.PI * fr) - 1) / 2;

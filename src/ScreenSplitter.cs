@@ -243,7 +243,7 @@ public class ScreenSplitter : MonoBehaviour
         sprite_rect(spriteIds[id], ref origin_x, ref origin_y, ref origin_w, ref origin_h);
         
         // Window offsets are relative to the game window; 11 and 35 are added to its position.
-        Vector2 grabOffset = (Vector2)WinUtils.WindowPos() + new Vector2(11, 35);
+        Vector2 grabOffset = WinUtils.WindowPos() + new Vector2(11, 35);
 
         Vector2 origin_pos = new Vector2(origin_x, origin_y);
         // Cell coordinates are scaled by a third of the screen, e.g. cell (2,1) on 1920x1080 gives
