@@ -82,7 +82,7 @@ public class CursorMover : MonoBehaviour
 
         basePos = new Vector2Int(cPos.x, cPos.y);
         // Target is relative to where the cursor is now, not to the button itself.
-        targetPos = new Vector2Int(basePos.x, basePos.y) + new Vector2Int((int)offset.x, (int)offset.y);
+        targetPos = basePos + new Vector2Int((int)offset.x, (int)offset.y);
         StartCoroutine(CursorAnimation(direction));
     }
 

@@ -88,9 +88,6 @@ public class Cuve : MonoBehaviour
             return;
         }
 
-        Vector2Int desktop = WinUtils.DesktopSize();
-        Vector2Int desktopCenter = desktop / 2;
-
         for (int i = 0; i < vials.Length; i++)
         {
             // Passes a raw pointer into the texture's pixel data, so the textures must be readable
@@ -176,7 +173,6 @@ public class Cuve : MonoBehaviour
         // scaled by the transform.
         BoxCollider2D boxCollider = (BoxCollider2D)gameObject.GetComponent<Collider2D>();
         Vector2 scaledBoxSize = boxCollider.size;
-        Vector3 offset = new Vector3(boxCollider.offset.x, boxCollider.offset.y, 0);
         Vector3 globalCenter = transform.TransformPoint(boxCollider.offset);
 
         Rect cuveRect = new Rect(0, 0, scaledBoxSize.x, scaledBoxSize.y);

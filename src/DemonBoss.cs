@@ -110,9 +110,7 @@ public class DemonBoss : MonoBehaviour
             // of the offset.
             Vector2Int pos = win_pos + heartsOffset + new Vector2Int(i * (heartTex ? heartTex.width : 0) / 8 + 10, 0);
 
-            int h = ShowSingleHeart(pos);
-
-            heart_ids[i] = h;
+            heart_ids[i] = ShowSingleHeart(pos);
 
             audioSource2.clip = healClip;
             audioSource2.Play();

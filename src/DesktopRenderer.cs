@@ -132,11 +132,9 @@ public class DesktopRenderer : MonoBehaviour
     }
 
     private void OnPostRender() {
-        float startTime = Time.realtimeSinceStartup;
         var targetTexture = rendertexture;
         if(!targetTexture)
             targetTexture = RenderTexture.GetTemporary(width, height, 32);
-        var format = targetTexture.graphicsFormat;
         
         ScreenCapture.CaptureScreenshotIntoRenderTexture(targetTexture);
         // Fills the shared bitmap asynchronously; the sprite shows it once the readback finishes.
@@ -145,7 +143,6 @@ public class DesktopRenderer : MonoBehaviour
         {
             RenderTexture.ReleaseTemporary(targetTexture);
         }
-        float endTime = Time.realtimeSinceStartup;
     }
 
     void LateUpdate()

@@ -105,9 +105,6 @@ public class EnemyController : KinematicObject
 	
 	void MoveTowardsSerge()
 	{
-		Vector3 selfpos = transform.position;
-		Vector3 sergepos = serge.transform.position;
-		
 		// Inside this 2-unit dead zone move.x keeps its last value, so the enemy keeps drifting
 		// the way it was going.
 		if (transform.position.x - serge.transform.position.x < -2f)

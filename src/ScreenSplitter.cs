@@ -320,11 +320,9 @@ public class ScreenSplitter : MonoBehaviour
     NativeArray<Color32> slice;
 
     private void OnPostRender() {
-        float startTime = Time.realtimeSinceStartup;
         var targetTexture = rendertexture;
         if(!targetTexture)
             targetTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 32);
-        var format = targetTexture.graphicsFormat;
         
         ScreenCapture.CaptureScreenshotIntoRenderTexture(targetTexture);
         // Readback lands directly in the shared bitmap, so the windows show the next frame without
@@ -335,7 +333,6 @@ public class ScreenSplitter : MonoBehaviour
             // A temporary texture is released right after the request is queued.
             RenderTexture.ReleaseTemporary(targetTexture);
         }
-        float endTime = Time.realtimeSinceStartup;
     }
 
     void LateUpdate()

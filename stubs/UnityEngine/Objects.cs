@@ -325,11 +325,9 @@ namespace UnityEngine
     {
         internal static float frameTime, fixedTime;
         internal static bool inFixedStep;
-        internal static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         public static float time => inFixedStep ? fixedTime : frameTime;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : Host.frameDelta;
         public static float fixedDeltaTime => 0.02f;
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
     }
 
     public static class Debug

@@ -52,7 +52,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public int antiAliasing = 1;
-        public GraphicsFormat graphicsFormat => GraphicsFormat.R8G8B8A8_UNorm;
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : base(width, height) { }
         public bool Create() => true;
         static readonly List<RenderTexture> released = new List<RenderTexture>();
