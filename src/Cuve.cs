@@ -172,10 +172,10 @@ public class Cuve : MonoBehaviour
         // Assumes the only Collider2D is a BoxCollider2D; the cast throws otherwise. Size is not
         // scaled by the transform.
         BoxCollider2D boxCollider = (BoxCollider2D)gameObject.GetComponent<Collider2D>();
-        Vector2 scaledBoxSize = boxCollider.size;
+        Vector2 boxSize = boxCollider.size;
         Vector3 globalCenter = transform.TransformPoint(boxCollider.offset);
 
-        Rect cuveRect = new Rect(0, 0, scaledBoxSize.x, scaledBoxSize.y);
+        Rect cuveRect = new Rect(0, 0, boxSize.x, boxSize.y);
         cuveRect.center = new Vector2(globalCenter.x, globalCenter.y);
 
 

@@ -45,20 +45,20 @@ public class EnemyArrival : MonoBehaviour
 
     unsafe void Start()
     {
-        foreach (var tuple in sprites)
+        foreach (var sprite in sprites)
         {
             /* load the sprites by copying their texture to a deduced memory buffer */
-            var ptr = NativeArrayUnsafeUtility.GetUnsafePtr(tuple.tex.GetPixelData<Color32>(0));
+            var ptr = NativeArrayUnsafeUtility.GetUnsafePtr(sprite.tex.GetPixelData<Color32>(0));
             // Same flip flags as the boss hearts; Unity texture rows start at the bottom.
-            tuple.sprite_id = create_sprite_mem((System.IntPtr)ptr, tuple.tex.width, tuple.tex.height, 0, 1);
-            tuple.position = tuple.origin.position;
-            tuple.finished = false;
+            sprite.sprite_id = create_sprite_mem((System.IntPtr)ptr, sprite.tex.width, sprite.tex.height, 0, 1);
+            sprite.position = sprite.origin.position;
+            sprite.finished = false;
 
             // The overlay starts over the origin, converted world to screen to desktop pixels.
-            Vector2Int win_dest = WinUtils.ScreenToDesktop(Camera.main.WorldToScreenPoint(tuple.origin.position));
+            Vector2Int win_origin = WinUtils.ScreenToDesktop(Camera.main.WorldToScreenPoint(sprite.origin.position));
 
-            scale_sprite(tuple.sprite_id, tuple.scale.x, tuple.scale.y);
-            move_sprite(tuple.sprite_id, win_dest.x, win_dest.y);
+            scale_sprite(sprite.sprite_id, sprite.scale.x, sprite.scale.y);
+            move_sprite(sprite.sprite_id, win_origin.x, win_origin.y);
         }
     }
 
@@ -67,49 +67,49 @@ public class EnemyArrival : MonoBehaviour
         if (!enabled)
             return;
         
-        foreach (var tuple in sprites)
+        foreach (var sprite in sprites)
         {
-            if (tuple.finished)
+            if (sprite.finished)
                 continue;
 
             // All sprites share one startTime but use their own duration; SmoothStep clamps t to
             // 0..1.
-            float t = (Time.time - startTime) / tuple.duration;
+            float t = (Time.time - startTime) / sprite.duration;
             // Re-projected every frame so the path follows the camera.
-            Vector2 origin = Camera.main.WorldToScreenPoint(tuple.origin.position);
-            Vector2 destination = Camera.main.WorldToScreenPoint(tuple.destination.position);
+            Vector2 origin = Camera.main.WorldToScreenPoint(sprite.origin.position);
+            Vector2 destination = Camera.main.WorldToScreenPoint(sprite.destination.position);
 
             /* The SmoothStep(x, y, t) function goes from x to y when increasing t. It's our way to transport the sprite to the destination! */
-            tuple.position = new Vector3(
+            sprite.position = new Vector3(
                 Mathf.SmoothStep(WinUtils.ScreenToDesktop(origin).x, WinUtils.ScreenToDesktop(destination).x, t),
                 Mathf.SmoothStep(WinUtils.ScreenToDesktop(origin).y, WinUtils.ScreenToDesktop(destination).y, t),
                 0f
             );
 
             /* a sprite's X,Y position are at the upper-left corner. Let's manage that for the centering */
-            scale_sprite(tuple.sprite_id, tuple.scale.x, tuple.scale.y);
+            scale_sprite(sprite.sprite_id, sprite.scale.x, sprite.scale.y);
             // Shifted left by the full scaled width and up by a fixed 40 px: a 64-px texture at
             // scale 1 is drawn 64 px left of the point.
-            move_sprite(tuple.sprite_id, (int)(tuple.position.x - tuple.tex.width * tuple.scale.x), (int)(tuple.position.y - 40f));
+            move_sprite(sprite.sprite_id, (int)(sprite.position.x - sprite.tex.width * sprite.scale.x), (int)(sprite.position.y - 40f));
             
             // Reached once per sprite: it is hidden, its prefab is spawned, and finished stops
             // later updates.
             if (t >= 1f) /* animation done */
             {
-                hide_sprite(tuple.sprite_id);
+                hide_sprite(sprite.sprite_id);
                 
-                if (tuple.prefab)
+                if (sprite.prefab)
                 {
                     /* Careful to instantiate the prefab with its position considered+centered */
-                    Sprite prefabSprite = tuple.prefab.GetComponent<SpriteRenderer>().sprite;
+                    Sprite prefabSprite = sprite.prefab.GetComponent<SpriteRenderer>().sprite;
                     Debug.Log(prefabSprite.bounds.extents);
                     // Uses the sprite's unscaled bounds; the prefab's own scale isn't counted.
-                    Vector3 startPos = tuple.destination.position + new Vector3(-prefabSprite.bounds.extents.x, prefabSprite.bounds.extents.y);
+                    Vector3 startPos = sprite.destination.position + new Vector3(-prefabSprite.bounds.extents.x, prefabSprite.bounds.extents.y);
                     startPos.z = 0f;
-                    tuple.instance = Instantiate(tuple.prefab, startPos, Quaternion.identity);
+                    sprite.instance = Instantiate(sprite.prefab, startPos, Quaternion.identity);
                 }
 
-                tuple.finished = true;
+                sprite.finished = true;
             }
         }
     }

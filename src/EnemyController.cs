@@ -153,17 +153,17 @@ void MeleeHit()
 			case State.Patrolling:
 				// Four 4-second phases repeating every 16 s: (0,4] stop, (4,8] left, (8,12] stop,
 				// (12,16] right. At time 5, ceil(1.25) = 2 gives -0.5.
-				int timestamp = Mathf.CeilToInt(time / 4f) % 4;
+				int phase = Mathf.CeilToInt(time / 4f) % 4;
 
 				if (immobile == false)
 				{
-					if (timestamp == 0)
+					if (phase == 0)
 						move.x = 0.5f;
-					else if (timestamp == 1)
+					else if (phase == 1)
 						move.x = 0;
-					else if (timestamp == 2)
+					else if (phase == 2)
 						move.x = -0.5f;
-					else if (timestamp == 3)
+					else if (phase == 3)
 						move.x = 0;
 				}
 				else

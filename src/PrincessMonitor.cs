@@ -108,10 +108,10 @@ public class PrincessMonitor : MonoBehaviour
 
     void SendToDesktop()
     {
-        string installationDesktopFilePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), file);
-        string effectiveWallpaperFilePath = Path.Combine(Application.streamingAssetsPath, file);
+        string target = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop), file);
+        string source = Path.Combine(Application.streamingAssetsPath, file);
         // Overwrite is on, so a copy left from an earlier run is replaced.
-        File.Copy(effectiveWallpaperFilePath, installationDesktopFilePath, true);
+        File.Copy(source, target, true);
         watcher.EnableRaisingEvents = true;
     }
 
