@@ -292,8 +292,8 @@ void MeleeHit()
 
     protected override void ComputeVelocity()
     {
-        // Between -0.01 and shellRadius the facing is left unchanged.
-        if (move.x < -0.01f) /* small margin of error to prevent flicking */
+        // Between -shellRadius and shellRadius the facing is left unchanged.
+        if (move.x < -shellRadius) /* small margin of error to prevent flicking */
             spriteRenderer.flipX = false;
         else if (move.x > shellRadius)
             spriteRenderer.flipX = true;
